@@ -176,6 +176,9 @@ namespace Shadow
                 try
                 {
                     Process.Start(new ProcessStartInfo { FileName = _project.ShortcutPath, UseShellExecute = true });
+                    _project.LastLaunch = DateTime.Now.ToString("dd MMMM, yyyy hh:mm:ss tt", System.Globalization.CultureInfo.InvariantCulture);
+                    _mainWindow.SaveProjects();
+                    LoadProjectDetails();
                 }
                 catch (Exception ex)
                 {
