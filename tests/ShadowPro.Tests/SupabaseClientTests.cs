@@ -1,6 +1,6 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
@@ -53,14 +53,19 @@ namespace ShadowPro.Tests
 
         static string NewEmail() => Guid.NewGuid().ToString("N") + "@example.com";
 
-        [Fact]
-        public async Task LogInAfterSignUpGivesTokenOfAnUnpaidUserAndSavesTheSession()
+        /// <summary>Signs a new user up and logs in, as the sign-in window does.</summary>
+        static async Task<(SupabaseClient client, string email, string token)> LoggedIn()
         {
             var client = NewClient();
             string email = NewEmail();
             await client.SignUp(email, "secret");
+            return (client, email, await client.Login(email, "secret"));
+        }
 
-            string token = await client.Login(email, "secret");
+        [Fact]
+        public async Task LogInAfterSignUpGivesTokenOfAnUnpaidUserAndSavesTheSession()
+        {
+            var (client, email, token) = await LoggedIn();
             string userId = client.GetUserIdFromToken(token);
 
             Assert.Equal(3, token.Split('.').Length);
@@ -72,13 +77,11 @@ namespace ShadowPro.Tests
         }
 
         [Fact]
-        public async Task IsUserProIsTrueOnlyWithAProRowForShadow()
+        public async Task IsUserProIsTrueWithAProRowAndFalseWithoutAToken()
         {
-            var client = NewClient();
-            string email = NewEmail();
-            await client.SignUp(email, "secret");
-            string userId = client.GetUserIdFromToken(await client.Login(email, "secret"));
-            _server.Tables["user_entitlements"].Add(new System.Collections.Generic.Dictionary<string, object>
+            var (client, _, token) = await LoggedIn();
+            string userId = client.GetUserIdFromToken(token);
+            _server.Tables["user_entitlements"].Add(new Dictionary<string, object>
             {
                 ["user_id"] = userId, ["product_id"] = "shadow_v2", ["plan_type"] = "pro"
             });
@@ -106,10 +109,8 @@ namespace ShadowPro.Tests
         [Fact]
         public async Task AutoLoginUsesTheSavedSessionUntilLogout()
         {
-            var client = NewClient();
-            string email = NewEmail();
-            await client.SignUp(email, "secret");
-            string userId = client.GetUserIdFromToken(await client.Login(email, "secret"));
+            var (client, email, token) = await LoggedIn();
+            string userId = client.GetUserIdFromToken(token);
 
             var restarted = NewClient();
             Assert.True(restarted.TryAutoLogin(out string savedEmail));
@@ -123,10 +124,8 @@ namespace ShadowPro.Tests
         [Fact]
         public async Task EventsAndFeedbackReachTheStandInUnderTheUsersId()
         {
-            var client = NewClient();
-            string email = NewEmail();
-            await client.SignUp(email, "secret");
-            string userId = client.GetUserIdFromToken(await client.Login(email, "secret"));
+            var (client, _, token) = await LoggedIn();
+            string userId = client.GetUserIdFromToken(token);
 
             client.LogEvent("app_opened");
             Assert.True(await client.SubmitFeedback("works"));
