@@ -34,7 +34,8 @@ namespace Shadow
                 {
                     Console.WriteLine("Exception during LoadProjectsAsync: " + ex.Message);
                     MessageBox.Show("Failed to load projects: " + ex.Message, "Load Error", MessageBoxButton.OK, MessageBoxImage.Error);
-                    // On load failure the splash stays open and the main window is never shown.
+                    // On load failure the app ends, closing the splash; the main window is never shown.
+                    Shutdown();
                     return; // Don't show main window
                 }
 

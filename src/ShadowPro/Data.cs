@@ -122,7 +122,7 @@ namespace ShadowPro
              try
              {
                  var parts = token.Split('.');
-                 var payload = parts[1];
+                 var payload = parts[1].Replace('-', '+').Replace('_', '/');
                  // Pad base64
                  switch (payload.Length % 4)
                  {
@@ -180,6 +180,9 @@ namespace ShadowPro
         public void Logout()
         {
             if (File.Exists(sessionPath)) File.Delete(sessionPath);
+            _accessToken = null;
+            _userId = null;
+            _userEmail = null;
         }
         
         public async void LogEvent(string eventName)

@@ -65,19 +65,29 @@ namespace ShadowPro
                 BtnLogin.IsEnabled = false;
                 BtnSignUp.IsEnabled = false;
 
-                // Leaves the welcome message visible for one second before the main window
-                // replaces this one.
-                await Task.Delay(1000);
-                string userId = _client.GetUserIdFromToken("");
-                bool isPro = await _client.IsUserPro(userId);
-                // A Pro user gets true here; every other user gets false.
-                bool filterClosed = isPro;
+                try
+                {
+                    // Leaves the welcome message visible for one second before the main window
+                    // replaces this one.
+                    await Task.Delay(1000);
+                    string userId = _client.GetUserIdFromToken("");
+                    bool isPro = await _client.IsUserPro(userId);
+                    // A Pro user gets true here; every other user gets false.
+                    bool filterClosed = isPro;
 
-                var main = new MainWindow(filterClosed, email, _client);
-                main.Show();
-                // The main window is shown before this one closes, so a window is open the whole
-                // time.
-                this.Close();
+                    var main = new MainWindow(filterClosed, email, _client);
+                    main.Show();
+                    // The main window is shown before this one closes, so a window is open the whole
+                    // time.
+                    this.Close();
+                }
+                catch (Exception ex)
+                {
+                    TxtStatus.Foreground = System.Windows.Media.Brushes.Red;
+                    TxtStatus.Text = "Error: " + ex.Message;
+                    BtnLogin.IsEnabled = true;
+                    BtnSignUp.IsEnabled = true;
+                }
             }
         }
 

@@ -70,6 +70,8 @@ namespace ShadowPro.Tests
 
             Assert.Equal(3, token.Split('.').Length);
             Assert.Equal(userId, NewClient().GetUserIdFromToken(token)); // decoded from the token's "sub"
+            // payload {"sub":"user-1","name":"Zoë"}: its base64url has an underscore
+            Assert.Equal("user-1", NewClient().GetUserIdFromToken("eyJhbGciOiJIUzI1NiJ9.eyJzdWIiOiJ1c2VyLTEiLCJuYW1lIjoiWm_DqyJ9.c2ln"));
             Assert.False(await client.IsUserPro(userId));
             Assert.True(File.Exists(Path.Combine(DataHome, "ShadowPro", "session.dat")));
             var error = await Assert.ThrowsAsync<Exception>(() => NewClient().Login(email, "wrong"));
