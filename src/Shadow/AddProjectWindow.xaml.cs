@@ -192,7 +192,7 @@ namespace Shadow
             // Status shares the category fallback text when nothing is selected.
             string status = (StatusComboBox.SelectedItem as System.Windows.Controls.ComboBoxItem)?.Content.ToString() ?? "Uncategorized";
             // Null for a new project; for an edit this is the value already stored.
-            string lastLaunch = _editingProject?.LastLaunch ?? null;
+            string lastLaunch = _editingProject?.LastLaunch;
 
             if (_isEdit)
             {
